@@ -283,7 +283,7 @@ namespace Prophecy
             // After Cleanup the next call rebuilds the texture and re-resolves reflection.
             if (!_initialized) Initialize();
             if (_mainCamera == null) _mainCamera = Camera.main;
-            if (_mainCamera == null) return;
+            if (_mainCamera == null) { ClearAllTexts(); return; }
 
             float now = Time.time;
 
