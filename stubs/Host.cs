@@ -43,8 +43,11 @@ namespace StandIn
         private static List<string> _clicks = new List<string>(), _pendingClicks = new List<string>();
         private static Dictionary<int, string> _typed = new Dictionary<int, string>(), _pendingTyped = new Dictionary<int, string>();
         private static Dictionary<int, float> _slides = new Dictionary<int, float>(), _pendingSlides = new Dictionary<int, float>();
+        private static readonly List<(int id, Rect rect, GUI.WindowFunction func, Matrix4x4 matrix)> Windows =
+            new List<(int, Rect, GUI.WindowFunction, Matrix4x4)>();
+        private static readonly Dictionary<int, Vector2> WindowMoves = new Dictionary<int, Vector2>();
         private static int _fieldIndex, _sliderIndex, _currentWindow = -1, _dragWindow = -1;
-        private static Vector2 _lastMouse, _windowMove;
+        private static Vector2 _lastMouse;
 
         /// <summary>What the last frame's OnGUI pass drew, in drawing order.</summary>
         public static readonly List<DrawnControl> Drawn = new List<DrawnControl>();
@@ -75,7 +78,12 @@ namespace StandIn
             GUI.matrix = Matrix4x4.identity;
             _fieldIndex = _sliderIndex = 0;
             guiEvent = frameEvent ?? new Event { type = EventType.Repaint };
-            foreach (MonoBehaviour b in LiveBehaviours()) if (b != null) Invoke(b, "OnGUI");
+            foreach (MonoBehaviour b in LiveBehaviours())
+            {
+                if (b == null) continue;
+                Invoke(b, "OnGUI");
+                RunWindows();
+            }
             guiEvent = frameEvent = null;
             _clicks.Clear(); _typed.Clear(); _slides.Clear();
             FlushDestroys();
@@ -111,6 +119,7 @@ namespace StandIn
             // The clock only moves forward, as Time.time does for the plugin's lifetime.
             time += 100f;
             _dragWindow = -1;
+            WindowMoves.Clear();
             _lastMouse = default(Vector2);
             Cursor.visible = true;
             Screen.width = 1920;
@@ -256,23 +265,42 @@ namespace StandIn
 
         internal static float? TakeSlider() => _slides.TryGetValue(_sliderIndex++, out float v) ? v : (float?)null;
 
-        internal static Rect RunWindow(int id, Rect rect, GUI.WindowFunction func)
+        /// <summary>
+        /// As in Unity, the window function runs after the OnGUI that called GUI.Window, so changes
+        /// it makes to the caller's rect last; a drag moves the rect returned on the next call.
+        /// </summary>
+        internal static Rect Window(int id, Rect rect, GUI.WindowFunction func, string title)
         {
-            float scale = GUI.matrix.scale.x > 0f ? GUI.matrix.scale.x : 1f;
-            int outer = _currentWindow;
-            Vector2 pos = guiEvent.mousePosition, delta = guiEvent.delta;
-            _currentWindow = id;
-            _windowMove = default(Vector2);
-            guiEvent.mousePosition = new Vector2(pos.x / scale - rect.x, pos.y / scale - rect.y);
-            guiEvent.delta = new Vector2(delta.x / scale, delta.y / scale);
-            try { func(id); }
-            finally
+            if (WindowMoves.TryGetValue(id, out Vector2 move))
             {
-                guiEvent.mousePosition = pos;
-                guiEvent.delta = delta;
-                _currentWindow = outer;
+                WindowMoves.Remove(id);
+                rect = new Rect(rect.x + move.x, rect.y + move.y, rect.width, rect.height);
             }
-            return new Rect(rect.x + _windowMove.x, rect.y + _windowMove.y, rect.width, rect.height);
+            Record("Window", title, rect);
+            Windows.Add((id, rect, func, GUI.matrix));
+            return rect;
+        }
+
+        /// <summary>Runs the windows queued by one OnGUI; mouse positions inside are window-local.</summary>
+        private static void RunWindows()
+        {
+            Matrix4x4 saved = GUI.matrix;
+            Vector2 pos = guiEvent.mousePosition, delta = guiEvent.delta;
+            foreach (var w in Windows.ToArray())
+            {
+                float scale = w.matrix.scale.x > 0f ? w.matrix.scale.x : 1f;
+                GUI.matrix = w.matrix;
+                _currentWindow = w.id;
+                guiEvent.mousePosition = new Vector2(pos.x / scale - w.rect.x, pos.y / scale - w.rect.y);
+                guiEvent.delta = new Vector2(delta.x / scale, delta.y / scale);
+                try { w.func(w.id); }
+                catch (Exception e) { Errors.Add(e.ToString()); Console.WriteLine("[Error  : Unity] " + e); }
+            }
+            Windows.Clear();
+            _currentWindow = -1;
+            guiEvent.mousePosition = pos;
+            guiEvent.delta = delta;
+            GUI.matrix = saved;
         }
 
         internal static void DragWindow(Rect area)
@@ -280,7 +308,7 @@ namespace StandIn
             Event e = guiEvent;
             if (e == null || _currentWindow < 0) return;
             if (e.type == EventType.MouseDown && area.Contains(e.mousePosition)) { _dragWindow = _currentWindow; e.Use(); }
-            else if (e.type == EventType.MouseDrag && _dragWindow == _currentWindow) { _windowMove = e.delta; e.Use(); }
+            else if (e.type == EventType.MouseDrag && _dragWindow == _currentWindow) { WindowMoves[_currentWindow] = e.delta; e.Use(); }
             else if (e.type == EventType.MouseUp && _dragWindow == _currentWindow) { _dragWindow = -1; e.Use(); }
         }
     }

@@ -123,12 +123,9 @@ namespace UnityEngine
         public static void DrawTexture(Rect position, Texture2D image) => Host.Record("Texture", null, position);
         public static bool Button(Rect position, string text, GUIStyle style) => Host.Record("Button", text, position).Clicked();
 
-        /// <summary>Runs the window function at once; mouse positions inside it are window-local.</summary>
-        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style)
-        {
-            Host.Record("Window", content?.text, clientRect);
-            return Host.RunWindow(id, clientRect, func);
-        }
+        /// <summary>The function runs once the calling OnGUI returns; mouse positions inside it are window-local.</summary>
+        public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style) =>
+            Host.Window(id, clientRect, func, content?.text);
 
         /// <summary>A mouse drag that starts inside this window-local rect moves the window.</summary>
         public static void DragWindow(Rect position) => Host.DragWindow(position);
