@@ -99,7 +99,7 @@ namespace Prophecy
             if (typed == _colourText[slot]) return;
             _colourText[slot] = typed;
             // Parsed colours always have alpha 1, so a clear result means the text did not parse.
-            if (ModConfig.ParseColor(typed, Color.clear).a > 0f && typed != entry.Value) entry.Value = typed;
+            if (ModConfig.ParseColor(typed, Color.clear).a > 0f) entry.Value = typed;
         }
 
         // ----- 通用 -----
@@ -111,11 +111,11 @@ namespace Prophecy
             PanelWidgets.Caption(L10n.T("界面语言", "Language"), 132f);
             int lang = PanelWidgets.ChipRow(new[] { L10n.T("自动", "Auto"), "中文", "English" }, (int)ModConfig.Language.Value);
             GUILayout.EndHorizontal();
-            if (lang >= 0 && (LangMode)lang != ModConfig.Language.Value) ModConfig.Language.Value = (LangMode)lang;
+            if (lang >= 0) ModConfig.Language.Value = (LangMode)lang;
 
             // PanelHost reads PanelKey every frame, so a new key works at once.
             KeyBindRow(L10n.T("面板按键", "Panel key"), ModConfig.PanelKey.Value,
-                k => { if (ModConfig.PanelKey.Value != k) ModConfig.PanelKey.Value = k; }, _keyToken,
+                k => ModConfig.PanelKey.Value = k, _keyToken,
                 L10n.T("打开/关闭本面板的按键。", "Opens and closes this panel."));
             PanelWidgets.EndCard();
         }
