@@ -95,7 +95,6 @@ namespace UnityEngine
         public Vector3 origin;
         public Vector3 direction;
         public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction.normalized; }
-        public Vector3 GetPoint(float d) => origin + direction * d;
     }
 
     public static class Mathf

@@ -75,7 +75,6 @@ namespace UnityEngine
 
         public Transform transform => (Transform)components[0];
         public GameObject gameObject => this;
-        public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
         public void SetActive(bool value) => _active = value;
 
@@ -153,7 +152,6 @@ namespace UnityEngine
             }
         }
 
-        public void SetParent(Transform p) => parent = p;
         public Transform root => parent == null ? this : parent.root;
 
         public bool IsChildOf(Transform other)
@@ -196,7 +194,6 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger;
     }
 
     /// <summary>Axis-aligned box around transform.position + center.</summary>
@@ -210,15 +207,14 @@ namespace UnityEngine
     public enum TextureWrapMode { Repeat, Clamp }
     public enum FilterMode { Point, Bilinear, Trilinear }
 
-    /// <summary>No pixels are uploaded anywhere; the texture only holds its size.</summary>
+    /// <summary>No pixels are kept or uploaded anywhere.</summary>
     public class Texture2D : Object
     {
-        public int width, height;
         public TextureWrapMode wrapMode;
         public FilterMode filterMode;
 
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
-        public Texture2D(int width, int height, TextureFormat format, bool mipChain) : this(width, height) { }
+        public Texture2D(int width, int height) { }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { }
         public void SetPixel(int x, int y, Color c) { }
         public void SetPixels(Color[] colors) { }
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }

@@ -57,7 +57,6 @@ namespace UnityEngine
     {
         public Collider collider;
         public float distance;
-        public Vector3 point;
     }
 
     public static class Physics
@@ -82,7 +81,7 @@ namespace UnityEngine
                 Vector3 c = box.transform.position + box.center;
                 Vector3 half = box.size * 0.5f + new Vector3(grow, grow, grow);
                 if (!Slab(ray, c - half, c + half, out float d) || d > maxDistance) continue;
-                results[n++] = new RaycastHit { collider = box, distance = d, point = ray.GetPoint(d) };
+                results[n++] = new RaycastHit { collider = box, distance = d };
             }
             return n;
         }
