@@ -55,12 +55,18 @@ namespace Prophecy
         private static void DrawFeatures()
         {
             PanelWidgets.BeginCard(L10n.T("功能开关", "Features"));
-            ToggleEntry(ModConfig.Enabled_BigGhostTracker, "大幽灵追踪器", "Big ghost tracker");
-            ToggleEntry(ModConfig.Enabled_TornadoTracker, "龙卷风追踪器", "Tornado tracker");
-            ToggleEntry(ModConfig.Enabled_BridgeCapacity, "木桥承载显示", "Bridge capacity");
-            ToggleEntry(ModConfig.Enabled_SnowStormTimer, "雪山风暴倒计时", "Snow storm timer");
-            ToggleEntry(ModConfig.Enabled_FungusWindTimer, "森蕈风倒计时", "Fungus wind timer");
-            ToggleEntry(ModConfig.Enabled_RainTimer, "雨林下雨计时", "Rain timer");
+            ToggleEntry(ModConfig.Enabled_BigGhostTracker, "大幽灵追踪器", "Big ghost tracker",
+                "Big ghost spawn countdown and target player on the swamp map");
+            ToggleEntry(ModConfig.Enabled_TornadoTracker, "龙卷风追踪器", "Tornado tracker",
+                "Tornado spawn countdown on the mesa map");
+            ToggleEntry(ModConfig.Enabled_BridgeCapacity, "木桥承载显示", "Bridge capacity",
+                "Players a wooden bridge holds, when the crosshair is on it");
+            ToggleEntry(ModConfig.Enabled_SnowStormTimer, "雪山风暴倒计时", "Snow storm timer",
+                "Countdown to the storm starting/ending on the snow map");
+            ToggleEntry(ModConfig.Enabled_FungusWindTimer, "森蕈风倒计时", "Fungus wind timer",
+                "Countdown to the gale starting/ending on the fungus map");
+            ToggleEntry(ModConfig.Enabled_RainTimer, "雨林下雨计时", "Rain timer",
+                "Countdown to the rain starting/ending on the jungle map");
             PanelWidgets.EndCard();
         }
 
@@ -71,7 +77,8 @@ namespace Prophecy
             PanelWidgets.BeginCard(L10n.T("显示设置", "Display"));
             SliderEntry(ModConfig.TextSize_World, L10n.T("世界文字大小", "World text size"), 10f, 48f, false);
             SliderEntry(ModConfig.TextSize_UI, L10n.T("UI 文字大小", "UI text size"), 10f, 40f, false);
-            ToggleEntry(ModConfig.ShowBackground, "显示背景", "Show background");
+            ToggleEntry(ModConfig.ShowBackground, "显示背景", "Show background",
+                "Draws a translucent background behind the text");
             SliderEntry(ModConfig.UI_PosX, L10n.T("倒计时横向位置", "Timer X (px)"), 0f, Screen.width, true);
             SliderEntry(ModConfig.UI_PosY, L10n.T("倒计时纵向位置", "Timer Y (px)"), 0f, Screen.height, true);
             PanelWidgets.EndCard();
@@ -167,9 +174,9 @@ namespace Prophecy
 
         // ----- 行构件 -----
 
-        private static void ToggleEntry(ConfigEntry<bool> entry, string chinese, string english)
+        private static void ToggleEntry(ConfigEntry<bool> entry, string chinese, string english, string hintEn)
         {
-            bool v = PanelWidgets.ToggleRow(entry.Value, L10n.T(chinese, english), entry.Description.Description);
+            bool v = PanelWidgets.ToggleRow(entry.Value, L10n.T(chinese, english), L10n.T(entry.Description.Description, hintEn));
             if (v != entry.Value) entry.Value = v;
         }
 

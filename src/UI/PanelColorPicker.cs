@@ -246,7 +246,7 @@ namespace Prophecy.UI
                 // recommended, 3.375 to 4.5 shows yellow.
                 Color c = ratio >= pair.Recommend ? PanelTheme.TxtOk : ratio >= pair.Recommend * 0.75f ? PanelTheme.TxtWarn : PanelTheme.TxtBad;
                 PanelWidgets.KVColored(_loc(pair.Name, pair.NameEn),
-                    PanelWidgets.Fmt(ratio, "0.0") + ":1" + _loc("（建议 ", " (aim ") + PanelWidgets.Fmt(pair.Recommend, "0.#") + "+）", c, 132f);
+                    PanelWidgets.Fmt(ratio, "0.0") + ":1" + _loc("（建议 ", " (aim ") + PanelWidgets.Fmt(pair.Recommend, "0.#") + _loc("+）", "+)"), c, 132f);
             }
             PanelWidgets.Hint(_loc("数值越高越清楚。正文建议 4.5 以上、小字建议 7 以上；低于建议值的会标红。面板是半透明的，实际观感还会受背后游戏画面影响。",
                 "Higher is clearer. Aim for 4.5+ for body text and 7+ for small text; anything below is flagged red. The panel is translucent, so the game behind it also affects how it looks."));

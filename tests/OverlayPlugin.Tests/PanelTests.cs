@@ -71,11 +71,18 @@ namespace OverlayPlugin.Tests
                 Assert.Contains("功能", Game.Panel);
                 Assert.Equal("风暴: 42.0s 后刮起", Game.Line("风暴"));
                 Assert.Contains("界面语言 = Zh", game.ConfigText);
+                Click("功能");
+                Assert.Contains("雾沼地图显示大幽灵生成倒计时与目标玩家", Game.Panel);
 
+                Click("通用");
                 Click("English");
                 Game.Run(0.6f);
                 Assert.Contains("Features", Game.Panel);
                 Assert.Equal("Snow Storm: starts in 42.0s", Game.Line("Snow Storm"));
+                Click("Features");
+                Assert.Contains("Big ghost spawn countdown and target player on the swamp map", Game.Panel);
+                Assert.DoesNotContain("雾沼地图显示大幽灵生成倒计时与目标玩家", Game.Panel);
+                Click("General");
 
                 // Auto follows the system language when the culture gives no name.
                 Application.systemLanguage = SystemLanguage.ChineseSimplified;
@@ -170,8 +177,8 @@ namespace OverlayPlugin.Tests
                 Assert.Contains("Default colours restored.", Game.Panel);
 
                 int body = Game.Panel.LastIndexOf("Body text"), hint = Game.Panel.LastIndexOf("Hint text");
-                Assert.Matches(@"^\d+\.\d:1 \(aim 4\.5\+）$", Game.Panel[body + 1]);
-                Assert.Matches(@"^\d+\.\d:1 \(aim 7\+）$", Game.Panel[hint + 1]);
+                Assert.Matches(@"^\d+\.\d:1 \(aim 4\.5\+\)$", Game.Panel[body + 1]);
+                Assert.Matches(@"^\d+\.\d:1 \(aim 7\+\)$", Game.Panel[hint + 1]);
             }
         }
 
