@@ -144,10 +144,10 @@ namespace Prophecy.UI
             if (GUILayout.Button(_loc("微调", "Tune"), editing ? PanelTheme.ChipOn : PanelTheme.Mini,
                 GUILayout.Width(50f), GUILayout.Height(20f)))
             {
-                // Closing the tune row is when _save runs for colours changed by typing or
-                // sliders.
+                // Closing the tune row, or moving to another row, is when _save runs for colours
+                // changed by typing or sliders.
                 if (editing) { _editing = -1; if (_save != null) _save(); if (_notify != null) _notify(_loc("配色已保存。", "Colours saved.")); }
-                else { _editing = index; _buffer[index] = PanelTheme.ToHex(current); }
+                else { if (_editing >= 0 && _save != null) _save(); _editing = index; _buffer[index] = PanelTheme.ToHex(current); }
             }
             GUILayout.FlexibleSpace();
             GUILayout.EndHorizontal();
