@@ -14,7 +14,7 @@ namespace Prophecy
             object spawner = FindObjectByTypeCached(_ghostBallSpawnerType);
             if (spawner == null)
             {
-                _heldText6 = null;
+                _heldBigGhostText = null;
                 return;
             }
 
@@ -58,8 +58,8 @@ namespace Prophecy
                         : L10n.T("大幽灵: 房主计时中", "Big Ghost: host counting");
                 }
             }
-            _heldText6 = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_BigGhost) + ">" + text + "</color>";
-            _heldTime6 = Time.time;
+            _heldBigGhostText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_BigGhost) + ">" + text + "</color>";
+            _heldBigGhostTime = Time.time;
         }
 
         /// <summary>幽灵追踪目标的名字;没有目标或读不到时返回「未知」。</summary>

@@ -56,28 +56,28 @@ namespace Prophecy
 
         // === UI 采集结果悬置 ===
         // 雪风暴
-        private static string _heldText1 = null;
+        private static string _heldSnowStormText = null;
         /// <summary>
         /// -999 keeps (now - held time) far above HOLD_TIME, so nothing shows before the first
         /// collection.
         /// </summary>
-        private static float _heldTime1 = -999f;
+        private static float _heldSnowStormTime = -999f;
 
         // 雨林下雨
-        private static string _heldText3 = null;
-        private static float _heldTime3 = -999f;
+        private static string _heldRainText = null;
+        private static float _heldRainTime = -999f;
 
         // 森蕈风
-        private static string _heldText4 = null;
-        private static float _heldTime4 = -999f;
+        private static string _heldFungusWindText = null;
+        private static float _heldFungusWindTime = -999f;
 
         // 龙卷风
-        private static string _heldText5 = null;
-        private static float _heldTime5 = -999f;
+        private static string _heldTornadoText = null;
+        private static float _heldTornadoTime = -999f;
 
         // 大幽灵
-        private static string _heldText6 = null;
-        private static float _heldTime6 = -999f;
+        private static string _heldBigGhostText = null;
+        private static float _heldBigGhostTime = -999f;
 
         // UI采集结果统一悬置1.5秒
         private const float HOLD_TIME = 1.5f;
@@ -299,16 +299,16 @@ namespace Prophecy
                 // Held texts stay on screen for HOLD_TIME after the last successful collection.
                 // Collection runs every 0.3 s here, so the line stays steady while data keeps
                 // coming and vanishes 1.5 s after it stops.
-                if (_heldText6 != null && (now - _heldTime6) < HOLD_TIME)
-                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value), Text = _heldText6, Color = ModConfig.Color_BigGhost });
+                if (_heldBigGhostText != null && (now - _heldBigGhostTime) < HOLD_TIME)
+                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value), Text = _heldBigGhostText, Color = ModConfig.Color_BigGhost });
             }
 
             RemoveTexts("龙卷风", "Tornado");
             if (ModConfig.Enabled_TornadoTracker.Value)
             {
                 if (now - _lastTornadoCollectTime >= TORNADO_INTERVAL) { _lastTornadoCollectTime = now; try { CollectTornadoInfo(); } catch (Exception ex) { Plugin.Log.LogWarning("龙卷风采集异常: " + ex.Message); } }
-                if (_heldText5 != null && (now - _heldTime5) < HOLD_TIME)
-                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 50), Text = _heldText5, Color = ModConfig.Color_Tornado });
+                if (_heldTornadoText != null && (now - _heldTornadoTime) < HOLD_TIME)
+                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 50), Text = _heldTornadoText, Color = ModConfig.Color_Tornado });
             }
 
             RemoveTexts("木桥", "Bridge");
@@ -381,7 +381,7 @@ namespace Prophecy
                 {
                     // The held text is cleared only when the gate blocks. A failed collection
                     // inside the right biome lets the old text fade after HOLD_TIME instead.
-                    _heldText1 = null; // 非对应群系清空,避免残值
+                    _heldSnowStormText = null; // 非对应群系清空,避免残值
                     LogBiomeGateBlocked("雪风暴", snowBiome);
                 }
                 else if (now - _lastSnowStormCollectTime >= STORMWIND_INTERVAL)
@@ -389,8 +389,8 @@ namespace Prophecy
                     _lastSnowStormCollectTime = now;
                     try { CollectStormWindInfo(false); } catch (Exception ex) { Plugin.Log.LogWarning("风暴采集异常: " + ex.Message); }
                 }
-                if (_heldText1 != null && (now - _heldTime1) < HOLD_TIME)
-                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 80), Text = _heldText1, Color = ModConfig.Color_StormWind });
+                if (_heldSnowStormText != null && (now - _heldSnowStormTime) < HOLD_TIME)
+                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 80), Text = _heldSnowStormText, Color = ModConfig.Color_StormWind });
             }
 
             RemoveTexts("森蕈风", "Fungus Wind");
@@ -399,7 +399,7 @@ namespace Prophecy
                 Biome.BiomeType fungusBiome = GetCurrentBiome();
                 if (fungusBiome != Biome.BiomeType.Roots && fungusBiome != (Biome.BiomeType)(-1))
                 {
-                    _heldText4 = null;
+                    _heldFungusWindText = null;
                     LogBiomeGateBlocked("森蕈风", fungusBiome);
                 }
                 else if (now - _lastFungusWindCollectTime >= STORMWIND_INTERVAL)
@@ -407,8 +407,8 @@ namespace Prophecy
                     _lastFungusWindCollectTime = now;
                     try { CollectStormWindInfo(true); } catch (Exception ex) { Plugin.Log.LogWarning("森蕈风采集异常: " + ex.Message); }
                 }
-                if (_heldText4 != null && (now - _heldTime4) < HOLD_TIME)
-                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 110), Text = _heldText4, Color = ModConfig.Color_StormWind });
+                if (_heldFungusWindText != null && (now - _heldFungusWindTime) < HOLD_TIME)
+                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 110), Text = _heldFungusWindText, Color = ModConfig.Color_StormWind });
             }
 
             RemoveTexts("雨林下雨", "Rain");
@@ -419,8 +419,8 @@ namespace Prophecy
                     _lastRainCollectTime = now;
                     try { CollectRainInfo(); } catch (Exception ex) { Plugin.Log.LogWarning("雨林下雨采集异常: " + ex.Message); }
                 }
-                if (_heldText3 != null && (now - _heldTime3) < HOLD_TIME)
-                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 140), Text = _heldText3, Color = ModConfig.Color_Rain });
+                if (_heldRainText != null && (now - _heldRainTime) < HOLD_TIME)
+                    _uiTexts.Add(new UIText { Position = new Vector2(ModConfig.UI_PosX.Value, ModConfig.UI_PosY.Value + 140), Text = _heldRainText, Color = ModConfig.Color_Rain });
             }
 
         }
@@ -762,7 +762,7 @@ namespace Prophecy
             // Only Mesa collects. An unknown biome hides the tornado line, unlike the storm gates.
             if (GetCurrentBiome() != Biome.BiomeType.Mesa)
             {
-                _heldText5 = null;
+                _heldTornadoText = null;
                 return;
             }
 
@@ -774,7 +774,7 @@ namespace Prophecy
                 object[] spawners = FindObjectsByTypeCached(_tornadoSpawnerType);
                 if (spawners == null || spawners.Length == 0)
                 {
-                    _heldText5 = null;
+                    _heldTornadoText = null;
                     return;
                 }
 
@@ -802,15 +802,15 @@ namespace Prophecy
                 }
                 if (nearest == null)
                 {
-                    _heldText5 = null;
+                    _heldTornadoText = null;
                     return;
                 }
 
                 // A missing field shows 0. Negative countdowns are clamped to 0 when shown.
                 float untilNext = _tornadoUntilNextField != null ? (float)_tornadoUntilNextField.GetValue(nearest) : 0f;
-                _heldText5 = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
+                _heldTornadoText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
                     + L10n.F("龙卷风: {0:F1}s 后生成", "Tornado: spawns in {0:F1}s", new object[] { Math.Max(0f, untilNext) }) + "</color>";
-                _heldTime5 = Time.time;
+                _heldTornadoTime = Time.time;
                 return;
             }
 
@@ -823,7 +823,7 @@ namespace Prophecy
                 if (!_tornadoWasPresent) _lastTornadoSpawnTime = Time.time;
                 _tornadoWasPresent = true;
                 float activeFor = Math.Max(0f, Time.time - _lastTornadoSpawnTime);
-                _heldText5 = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
+                _heldTornadoText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
                     + L10n.F("龙卷风: 生成中（已持续 {0:F0}s）", "Tornado: active ({0:F0}s)", new object[] { activeFor }) + "</color>";
             }
             else
@@ -839,15 +839,15 @@ namespace Prophecy
                     string text = since <= 330f
                         ? L10n.F("龙卷风: 距上次生成已过 {0:F0}s（预计 30~300s 内再次生成）", "Tornado: {0:F0}s since last (next in 30-300s)", new object[] { since })
                         : L10n.F("龙卷风: 距上次生成已过 {0:F0}s（可能本局未启用龙卷风）", "Tornado: {0:F0}s since last (may be disabled)", new object[] { since });
-                    _heldText5 = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">" + text + "</color>";
+                    _heldTornadoText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">" + text + "</color>";
                 }
                 else
                 {
-                    _heldText5 = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
+                    _heldTornadoText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
                         + L10n.T("龙卷风: 房主计时中", "Tornado: host counting") + "</color>";
                 }
             }
-            _heldTime5 = Time.time;
+            _heldTornadoTime = Time.time;
         }
 
         // ==================== 反射缓存 ====================
@@ -1030,12 +1030,12 @@ namespace Prophecy
 
             if (showFungus)
             {
-                _heldText4 = colored;
-                _heldTime4 = Time.time;
+                _heldFungusWindText = colored;
+                _heldFungusWindTime = Time.time;
                 return;
             }
-            _heldText1 = colored;
-            _heldTime1 = Time.time;
+            _heldSnowStormText = colored;
+            _heldSnowStormTime = Time.time;
         }
 
         /// <summary>风暴取不到倒计时时记录一次诊断(每类每图一次)。</summary>
@@ -1267,8 +1267,8 @@ namespace Prophecy
             string text = bestActive
                 ? L10n.F("雨林下雨结束: {0:F1}s", "Rain ends in {0:F1}s", new object[] { Math.Max(0f, best) })
                 : L10n.F("雨林下雨: {0:F1}s 后开始", "Rain starts in {0:F1}s", new object[] { Math.Max(0f, best) });
-            _heldText3 = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Rain) + ">" + text + "</color>";
-            _heldTime3 = Time.time;
+            _heldRainText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Rain) + ">" + text + "</color>";
+            _heldRainTime = Time.time;
         }
 
         // ==================== GUI 绘制 ====================
