@@ -26,7 +26,7 @@ namespace Prophecy
                 UnityEngine.Object ghost = _ghostCurrentBallField != null ? _ghostCurrentBallField.GetValue(spawner) as UnityEngine.Object : null;
                 if (ghost != null)
                 {
-                    text = L10n.F("大幽灵: 正在追踪 {0}", "Big Ghost: chasing {0}", new object[] { GhostTargetName(ghost) });
+                    text = L10n.F("大幽灵: 正在追踪 {0}", "Big Ghost: chasing {0}", GhostTargetName(ghost));
                 }
                 else
                 {
@@ -35,7 +35,7 @@ namespace Prophecy
                     float tick = _ghostTickField != null ? (float)_ghostTickField.GetValue(spawner) : 0f;
                     float spawnTime = _ghostCurrentSpawnTimeField != null ? (float)_ghostCurrentSpawnTimeField.GetValue(spawner)
                         : _ghostTimeBetweenSpawnsField != null ? (float)_ghostTimeBetweenSpawnsField.GetValue(spawner) : tick;
-                    text = L10n.F("大幽灵: {0:F1}s 后生成", "Big Ghost: spawns in {0:F1}s", new object[] { Math.Max(0f, spawnTime - tick) });
+                    text = L10n.F("大幽灵: {0:F1}s 后生成", "Big Ghost: spawns in {0:F1}s", Math.Max(0f, spawnTime - tick));
                 }
             }
             else
@@ -47,14 +47,14 @@ namespace Prophecy
                     if (!_ghostWasPresent) _lastGhostSpawnTime = Time.time;
                     _ghostWasPresent = true;
                     float outFor = Math.Max(0f, Time.time - _lastGhostSpawnTime);
-                    text = L10n.F("大幽灵: 已出现 {0:F0}s，正在追踪 {1}", "Big Ghost: out for {0:F0}s, chasing {1}", new object[] { outFor, GhostTargetName(balls[0]) });
+                    text = L10n.F("大幽灵: 已出现 {0:F0}s，正在追踪 {1}", "Big Ghost: out for {0:F0}s, chasing {1}", outFor, GhostTargetName(balls[0]));
                 }
                 else
                 {
                     _ghostWasPresent = false;
                     // Above 0 only after a ghost was seen since the last biome change.
                     text = _lastGhostSpawnTime > 0f
-                        ? L10n.F("大幽灵: 距上次出现已过 {0:F0}s", "Big Ghost: {0:F0}s since last", new object[] { Time.time - _lastGhostSpawnTime })
+                        ? L10n.F("大幽灵: 距上次出现已过 {0:F0}s", "Big Ghost: {0:F0}s since last", Time.time - _lastGhostSpawnTime)
                         : L10n.T("大幽灵: 房主计时中", "Big Ghost: host counting");
                 }
             }

@@ -735,8 +735,8 @@ namespace Prophecy
             else if (!isMine)
             {
                 text = shaking || breaking
-                    ? L10n.F("木桥承载上限: {0} 人（⚠正在断裂）", "Bridge capacity: {0} (⚠ breaking)", new object[] { capacity })
-                    : L10n.F("木桥承载上限: {0} 人", "Bridge capacity: {0}", new object[] { capacity });
+                    ? L10n.F("木桥承载上限: {0} 人（⚠正在断裂）", "Bridge capacity: {0} (⚠ breaking)", capacity)
+                    : L10n.F("木桥承载上限: {0} 人", "Bridge capacity: {0}", capacity);
             }
             else
             {
@@ -744,11 +744,11 @@ namespace Prophecy
                 // 3 with 1 on board gives "1/3 (2 more)"; with 3 on board it shows full.
                 int remaining = Math.Max(0, capacity - onBridge);
                 if (shaking || breaking)
-                    text = L10n.F("木桥承载: {0}/{1}（⚠正在断裂）", "Bridge: {0}/{1} (⚠ breaking)", new object[] { onBridge, capacity });
+                    text = L10n.F("木桥承载: {0}/{1}（⚠正在断裂）", "Bridge: {0}/{1} (⚠ breaking)", onBridge, capacity);
                 else if (remaining > 0)
-                    text = L10n.F("木桥承载: {0}/{1}（还能站{2}人）", "Bridge: {0}/{1} ({2} more)", new object[] { onBridge, capacity, remaining });
+                    text = L10n.F("木桥承载: {0}/{1}（还能站{2}人）", "Bridge: {0}/{1} ({2} more)", onBridge, capacity, remaining);
                 else
-                    text = L10n.F("木桥承载: {0}/{1}（已满，再上即断）", "Bridge: {0}/{1} (full, next breaks)", new object[] { onBridge, capacity });
+                    text = L10n.F("木桥承载: {0}/{1}（已满，再上即断）", "Bridge: {0}/{1} (full, next breaks)", onBridge, capacity);
             }
 
             _lastBridgeText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Bridge) + ">" + text + "</color>";
@@ -809,7 +809,7 @@ namespace Prophecy
                 // A missing field shows 0. Negative countdowns are clamped to 0 when shown.
                 float untilNext = _tornadoUntilNextField != null ? (float)_tornadoUntilNextField.GetValue(nearest) : 0f;
                 _heldTornadoText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
-                    + L10n.F("龙卷风: {0:F1}s 后生成", "Tornado: spawns in {0:F1}s", new object[] { Math.Max(0f, untilNext) }) + "</color>";
+                    + L10n.F("龙卷风: {0:F1}s 后生成", "Tornado: spawns in {0:F1}s", Math.Max(0f, untilNext)) + "</color>";
                 _heldTornadoTime = Time.time;
                 return;
             }
@@ -824,7 +824,7 @@ namespace Prophecy
                 _tornadoWasPresent = true;
                 float activeFor = Math.Max(0f, Time.time - _lastTornadoSpawnTime);
                 _heldTornadoText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">"
-                    + L10n.F("龙卷风: 生成中（已持续 {0:F0}s）", "Tornado: active ({0:F0}s)", new object[] { activeFor }) + "</color>";
+                    + L10n.F("龙卷风: 生成中（已持续 {0:F0}s）", "Tornado: active ({0:F0}s)", activeFor) + "</color>";
             }
             else
             {
@@ -837,8 +837,8 @@ namespace Prophecy
                     // Up to 330 s since the last spawn, the next one is described as expected.
                     // Beyond that the text suggests tornadoes may be off in this match.
                     string text = since <= 330f
-                        ? L10n.F("龙卷风: 距上次生成已过 {0:F0}s（预计 30~300s 内再次生成）", "Tornado: {0:F0}s since last (next in 30-300s)", new object[] { since })
-                        : L10n.F("龙卷风: 距上次生成已过 {0:F0}s（可能本局未启用龙卷风）", "Tornado: {0:F0}s since last (may be disabled)", new object[] { since });
+                        ? L10n.F("龙卷风: 距上次生成已过 {0:F0}s（预计 30~300s 内再次生成）", "Tornado: {0:F0}s since last (next in 30-300s)", since)
+                        : L10n.F("龙卷风: 距上次生成已过 {0:F0}s（可能本局未启用龙卷风）", "Tornado: {0:F0}s since last (may be disabled)", since);
                     _heldTornadoText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Tornado) + ">" + text + "</color>";
                 }
                 else
@@ -1024,8 +1024,8 @@ namespace Prophecy
             // An active zone shows time until it stops. An inactive one shows time until it
             // starts.
             string text = bestActive
-                ? L10n.F("{0}刮完: {1:F1}s", "{0} ends in {1:F1}s", new object[] { name, Math.Max(0f, best) })
-                : L10n.F("{0}: {1:F1}s 后刮起", "{0}: starts in {1:F1}s", new object[] { name, Math.Max(0f, best) });
+                ? L10n.F("{0}刮完: {1:F1}s", "{0} ends in {1:F1}s", name, Math.Max(0f, best))
+                : L10n.F("{0}: {1:F1}s 后刮起", "{0}: starts in {1:F1}s", name, Math.Max(0f, best));
             string colored = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_StormWind) + ">" + text + "</color>";
 
             if (showFungus)
@@ -1265,8 +1265,8 @@ namespace Prophecy
             if (!found || best == float.MaxValue) return;
 
             string text = bestActive
-                ? L10n.F("雨林下雨结束: {0:F1}s", "Rain ends in {0:F1}s", new object[] { Math.Max(0f, best) })
-                : L10n.F("雨林下雨: {0:F1}s 后开始", "Rain starts in {0:F1}s", new object[] { Math.Max(0f, best) });
+                ? L10n.F("雨林下雨结束: {0:F1}s", "Rain ends in {0:F1}s", Math.Max(0f, best))
+                : L10n.F("雨林下雨: {0:F1}s 后开始", "Rain starts in {0:F1}s", Math.Max(0f, best));
             _heldRainText = "<color=#" + ColorUtility.ToHtmlStringRGB(ModConfig.Color_Rain) + ">" + text + "</color>";
             _heldRainTime = Time.time;
         }
@@ -1305,17 +1305,16 @@ namespace Prophecy
                 // UI 文字
                 foreach (var ui in _uiTexts)
                 {
-                    UIText uiRef = ui;
-                    Vector2 textSize = _uiStyle.CalcSize(new GUIContent(uiRef.Text));
+                    Vector2 textSize = _uiStyle.CalcSize(new GUIContent(ui.Text));
                     // Pads the background by 10 px in width and 5 px in height around the measured
                     // text.
-                    Rect bgRect = new Rect(uiRef.Position.x, uiRef.Position.y, textSize.x + 10, textSize.y + 5);
+                    Rect bgRect = new Rect(ui.Position.x, ui.Position.y, textSize.x + 10, textSize.y + 5);
 
                     if (ModConfig.ShowBackground.Value)
                         GUI.DrawTexture(bgRect, _bgTexture);
 
-                    GUI.contentColor = uiRef.Color;
-                    GUI.Label(bgRect, uiRef.Text, _uiStyle);
+                    GUI.contentColor = ui.Color;
+                    GUI.Label(bgRect, ui.Text, _uiStyle);
                     GUI.contentColor = Color.white;
                 }
             }
