@@ -18,11 +18,11 @@ namespace Prophecy.UI
     {
         // ---------------- 可自定义配色 ----------------
 
-        public static Color ColWindow = Hex(0x15171C, 0.97f);        // 面板底色
+        public static Color ColWindow = Hex(0x15171C, AlphaWindow);  // 面板底色
         public static Color ColWindowEdge = Hex(0x39404E, 1f);       // 面板描边
         public static Color ColTitleBar = Hex(0x21252E, 1f);         // 标题栏
-        public static Color ColNavBg = Hex(0x1A1D24, 0.9f);          // 左侧导航
-        public static Color ColCard = Hex(0x1E222A, 0.92f);          // 卡片底
+        public static Color ColNavBg = Hex(0x1A1D24, AlphaNav);      // 左侧导航
+        public static Color ColCard = Hex(0x1E222A, AlphaCard);      // 卡片底
         public static Color ColCardEdge = Hex(0x39404E, 1f);         // 卡片描边
         public static Color ColBtn = Hex(0x272C36, 1f);              // 按钮常态
         public static Color ColBtnHover = Hex(0x333A47, 1f);         // 按钮悬浮
@@ -179,7 +179,7 @@ namespace Prophecy.UI
         }
 
         /// <summary>返回 true 表示配色已变、需要重建皮肤。</summary>
-        public static System.Func<bool> PaletteSync { get; set; }
+        public static Func<bool> PaletteSync { get; set; }
 
         /// <summary>标记皮肤失效，下次 EnsureBuilt 时重建。</summary>
         public static void Invalidate()

@@ -108,9 +108,9 @@ namespace Prophecy.UI
         {
             // The two leading spaces separate the label text from the check box. The returned
             // value is the toggle's state, not a changed flag.
-            var changed = GUILayout.Toggle(value, "  " + label, PanelTheme.Toggle);
+            var state = GUILayout.Toggle(value, "  " + label, PanelTheme.Toggle);
             if (!string.IsNullOrEmpty(hint)) Hint(hint);
-            return changed;
+            return state;
         }
 
         // ---------------- 滑块 / 数值 ----------------
